@@ -81,8 +81,8 @@ namespace QUATEVIA.API.PP.MCO.GENRSA
             try
             {
                 // Effacement des fichiers de travail
-                File.Delete(WorkingDirectory + @"\" + table);
-                File.Delete(WorkingDirectory + @"\bd.dat");
+                File.Delete(Path.Combine(WorkingDirectory, table));
+                File.Delete(Path.Combine(WorkingDirectory, "bd.dat"));
 
                 // Déclaration des variables de travail
                 BDLib objBDLib = new BDLib(ConnectionString);
@@ -90,11 +90,11 @@ namespace QUATEVIA.API.PP.MCO.GENRSA
                 // Destruction de la table des erreurs
                 objBDLib.doREQ_ACT("DROP TABLE t_" + format.ToUpper());
 
-                if (any2csv(tfilename, table, WorkingDirectory, FormatDescDir + @"\masques\" + formatdesc) != 0)
+                if (any2csv(tfilename, table, WorkingDirectory, Path.Combine(FormatDescDir, "masques", formatdesc)) != 0)
                     throw new Exception(strerr);
 
                 // Chargement en base de la table resultat de la conversion
-                objBDLib.ImporterFichier(WorkingDirectory + @"\" + table, format, 1);
+                objBDLib.ImporterFichier(Path.Combine(WorkingDirectory, table), format, 1);
 
                 // Verification de la table de chargement en base
                 if (!objBDLib.TableExists(format.ToUpper()))
@@ -106,8 +106,8 @@ namespace QUATEVIA.API.PP.MCO.GENRSA
             }
             finally
             {
-                File.Delete(WorkingDirectory + @"\" + table);
-                File.Delete(WorkingDirectory + @"\bd.dat");
+                File.Delete(Path.Combine(WorkingDirectory, table));
+                File.Delete(Path.Combine(WorkingDirectory, "bd.dat"));
             }
         }
 
@@ -118,7 +118,7 @@ namespace QUATEVIA.API.PP.MCO.GENRSA
             StreamReader sr;
 
             // fichier CSV intermediaire RSA et fichier dtat CSV final
-            string intfilename = WorkingDirectory + @"\bd.txt";
+            string intfilename = Path.Combine(WorkingDirectory, "bd.txt");
             File.Delete(intfilename);
 
             // ouverture des fichiers RSA et intermediaire
@@ -173,7 +173,7 @@ namespace QUATEVIA.API.PP.MCO.GENRSA
             try
             {
                 RS2BDL();
-                ConvertVert2Blanc(WorkingDirectory + @"\bd.txt", "ano", "RSA_ANO", "ano_desc.txt", "La conversion du fichier RSA a échoué.");
+                ConvertVert2Blanc(Path.Combine(WorkingDirectory, "bd.txt"), "ano", "RSA_ANO", "ano_desc.txt", "La conversion du fichier RSA a échoué.");
                 ConvertVert2Blanc(TRA_FileName, "tra", "RSA_TRA", "tra_desc.txt", "La conversion du fichier TRA a échoué.");
                 BD2MCO();
             }
@@ -183,10 +183,10 @@ namespace QUATEVIA.API.PP.MCO.GENRSA
             }
             finally
             {
-                File.Delete(WorkingDirectory + @"\ano.csv");
-                File.Delete(WorkingDirectory + @"\tra.csv");
-                File.Delete(WorkingDirectory + @"\ano.dat");
-                File.Delete(WorkingDirectory + @"\tra.dat");
+                File.Delete(Path.Combine(WorkingDirectory, "ano.csv"));
+                File.Delete(Path.Combine(WorkingDirectory, "tra.csv"));
+                File.Delete(Path.Combine(WorkingDirectory, "ano.dat"));
+                File.Delete(Path.Combine(WorkingDirectory, "tra.dat"));
             }
         }
 
