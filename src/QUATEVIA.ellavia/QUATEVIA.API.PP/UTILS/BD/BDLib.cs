@@ -68,7 +68,7 @@ namespace QUATEVIA.API.PP.UTILS.BD
             using (NpgsqlConnection objCnx = new NpgsqlConnection(cnxstr))
             {
                 objCnx.Open();
-                NpgsqlCommand objCmd = new NpgsqlCommand("SELECT to_regclass(lower(@table)) IS NOT NULL", objCnx);
+                NpgsqlCommand objCmd = new NpgsqlCommand("SELECT to_regclass(@table) IS NOT NULL", objCnx);
                 objCmd.Parameters.AddWithValue("table", table);
                 return (bool)objCmd.ExecuteScalar();
             }
