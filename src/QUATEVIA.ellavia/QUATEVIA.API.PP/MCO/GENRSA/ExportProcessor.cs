@@ -195,40 +195,37 @@ namespace QUATEVIA.API.PP.MCO.GENRSA
         /// </summary>
         public void ProcessControl()
         {
-            if (1 == 1)
+            try
             {
-                try
-                {
-                    MCOPubRules objMCOPubRules;
+                MCOPubRules objMCOPubRules;
 
-                    // Verification des repertoires et fichiers
-                    if (!Directory.Exists(WorkingDirectory))
-                        Directory.CreateDirectory(WorkingDirectory);
+                // Verification des repertoires et fichiers
+                if (!Directory.Exists(WorkingDirectory))
+                    Directory.CreateDirectory(WorkingDirectory);
 
-                    if (!Directory.Exists(LogDirectory))
-                        Directory.CreateDirectory(LogDirectory);
+                if (!Directory.Exists(LogDirectory))
+                    Directory.CreateDirectory(LogDirectory);
 
-                    if (!File.Exists(ANO_FileName))
-                        throw new FileNotFoundException("Le fichier ANO est introuvable.", ANO_FileName);
+                if (!File.Exists(ANO_FileName))
+                    throw new FileNotFoundException("Le fichier ANO est introuvable.", ANO_FileName);
 
-                    if (!File.Exists(TRA_FileName))
-                        throw new FileNotFoundException("Le fichier TRA est introuvable.", TRA_FileName);
+                if (!File.Exists(TRA_FileName))
+                    throw new FileNotFoundException("Le fichier TRA est introuvable.", TRA_FileName);
 
-                    if (!Directory.Exists(FormatDescDir))
-                        throw new DirectoryNotFoundException("Le répertoire des formats est introuvable.");
+                if (!Directory.Exists(FormatDescDir))
+                    throw new DirectoryNotFoundException("Le répertoire des formats est introuvable.");
 
-                    ProcessFiles();
+                ProcessFiles();
 
-                    // Initialisation de la classe MCOPubRules
-                    objMCOPubRules = new MCOPubRules();
-                    objMCOPubRules.ConnectionString = ConnectionString;
-                    objMCOPubRules.LogDirectory = LogDirectory;
-                    objMCOPubRules.ApplyRules();
-                }
-                catch (Exception ex)
-                {
-                    throw ex;
-                }
+                // Initialisation de la classe MCOPubRules
+                objMCOPubRules = new MCOPubRules();
+                objMCOPubRules.ConnectionString = ConnectionString;
+                objMCOPubRules.LogDirectory = LogDirectory;
+                objMCOPubRules.ApplyRules();
+            }
+            catch (Exception ex)
+            {
+                throw ex;
             }
         }
         #endregion
