@@ -22,7 +22,7 @@ namespace QUATEVIA.API.PP.MCO.GENRSA
         #region variables attributes
 
         private string ficano;
-        private string fctra;
+        private string fictra;
         private string wksdir;
         private string logdir;
         private string cnxstr;
@@ -55,8 +55,8 @@ namespace QUATEVIA.API.PP.MCO.GENRSA
         }
         public string TRA_FileName
         {
-            get { return fctra; }
-            set { fctra = value; }
+            get { return fictra; }
+            set { fictra = value; }
         }
         public string FormatDescDir
         {
