@@ -76,29 +76,29 @@ namespace QUATEVIA.API.PP.MCO.GENRSA
         #endregion
 
         #region methodes
-        private void ConvertVert2Blanc(string tfilename, string table, string format, string formatdesc, string strerr)
+        private void ConvertVert2Blanc(string tfilename, string csvfilename, string table, string formatdesc, string strerr)
         {
             try
             {
                 // Effacement des fichiers de travail
-                File.Delete(Path.Combine(WorkingDirectory, table));
+                File.Delete(Path.Combine(WorkingDirectory, csvfilename));
                 File.Delete(Path.Combine(WorkingDirectory, "bd.dat"));
 
                 // Déclaration des variables de travail
                 BDLib objBDLib = new BDLib(ConnectionString);
 
                 // Destruction de la table des erreurs
-                objBDLib.doREQ_ACT("DROP TABLE t_" + format.ToUpper());
+                objBDLib.doREQ_ACT("DROP TABLE t_" + table.ToUpper());
 
-                if (any2csv(tfilename, table, WorkingDirectory, Path.Combine(FormatDescDir, "masques", formatdesc)) != 0)
+                if (any2csv(tfilename, csvfilename, WorkingDirectory, Path.Combine(FormatDescDir, "masques", formatdesc)) != 0)
                     throw new Exception(strerr);
 
                 // Chargement en base de la table resultat de la conversion
-                objBDLib.ImporterFichier(Path.Combine(WorkingDirectory, table), format, 1);
+                objBDLib.ImporterFichier(Path.Combine(WorkingDirectory, csvfilename), table, 1);
 
                 // Verification de la table de chargement en base
-                if (!objBDLib.TableExists(format.ToUpper()))
-                    throw new Exception("La table " + format.ToUpper() + " n'a pas été chargée.");
+                if (!objBDLib.TableExists(table.ToUpper()))
+                    throw new Exception("La table " + table.ToUpper() + " n'a pas été chargée.");
             }
             catch (Exception ex)
             {
@@ -106,7 +106,7 @@ namespace QUATEVIA.API.PP.MCO.GENRSA
             }
             finally
             {
-                File.Delete(Path.Combine(WorkingDirectory, table));
+                File.Delete(Path.Combine(WorkingDirectory, csvfilename));
                 File.Delete(Path.Combine(WorkingDirectory, "bd.dat"));
             }
         }
