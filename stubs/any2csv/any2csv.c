@@ -13,7 +13,7 @@ int any2csv(const char *Input, const char *Output, const char *OutputPath, const
 {
     char nom[MAXCHAMPS][64], ligne[4096], chemin[4096];
     int pos[MAXCHAMPS], lg[MAXCHAMPS], nb = 0, i, l, deb, fin;
-    FILE *fdesc, *fin_e, *fsor;
+    FILE *fdesc, *fent, *fsor;
 
     if ((fdesc = fopen(FormatDesc, "r")) == NULL)
         return 1;
@@ -21,18 +21,18 @@ int any2csv(const char *Input, const char *Output, const char *OutputPath, const
         nb++;
     fclose(fdesc);
     snprintf(chemin, sizeof chemin, "%s/%s", OutputPath, Output);
-    if (nb == 0 || (fin_e = fopen(Input, "r")) == NULL)
+    if (nb == 0 || (fent = fopen(Input, "r")) == NULL)
         return 1;
     if ((fsor = fopen(chemin, "w")) == NULL)
     {
-        fclose(fin_e);
+        fclose(fent);
         return 1;
     }
 
     for (i = 0; i < nb; i++)
         fprintf(fsor, "%s%s", i ? ";" : "", nom[i]);
     fputc('\n', fsor);
-    while (fgets(ligne, sizeof ligne, fin_e) != NULL)
+    while (fgets(ligne, sizeof ligne, fent) != NULL)
     {
         ligne[strcspn(ligne, "\r\n")] = '\0';
         l = strlen(ligne);
@@ -46,7 +46,7 @@ int any2csv(const char *Input, const char *Output, const char *OutputPath, const
         }
         fputc('\n', fsor);
     }
-    fclose(fin_e);
+    fclose(fent);
     fclose(fsor);
     return 0;
 }
